@@ -88,6 +88,7 @@ namespace Talrenia.Company.Helpers
                 var Primary = from co in db.Company
                     join c in db.Contact on (TKey?)co.IDCompany equals c.CompanyID
                     where c.Primary == true
+                    where c.CompanyID.Equals(contact.CompanyID)
                     where c.IDContact.Equals(contact.IDContact)==false
                     select c;
 
@@ -119,6 +120,7 @@ namespace Talrenia.Company.Helpers
             if (model == null) return null;
 
             model.Active = active;
+            await db.SaveChangesAsync();
 
             return model;
 
