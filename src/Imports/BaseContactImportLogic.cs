@@ -24,7 +24,7 @@ namespace Talrenia.Company.Imports
     /// Generic over the key type, so the same import runs for whatever struct key the context uses
     /// for companies and contacts.
     /// </summary>
-    public partial class BaseContactImportLogic<TKey> : ImportBase
+    public class BaseContactImportLogic<TKey> : ImportBase
        where TKey : struct, IEquatable<TKey>
     {
         private readonly ICompanyDbContext<TKey> db;
@@ -288,7 +288,7 @@ namespace Talrenia.Company.Imports
         /// fields, plus the sheet RowNumber used in error keys.
         /// </summary>
         [NotMapped]
-        private partial class ContactRow : IContact<TKey>
+        private class ContactRow : IContact<TKey>
         {
             public int RowNumber { get; set; }
             public bool Active { get; set; }
@@ -305,6 +305,10 @@ namespace Talrenia.Company.Imports
             public bool Primary { get; set; }
             public string TitleCode { get; set; }
             public string UserID { get; set; }
+            public string AddUser { get; set; }
+            public DateTime? AddDate { get; set; }
+            public string ChangeUser { get; set; }
+            public DateTime? ChangeDate { get; set; }
         }
 
         /// <summary>
