@@ -147,6 +147,7 @@ public class BaseCompanyImportLogic<TKey> : ImportBase where TKey : struct, IEqu
                 {
                     String message = ex.Message;
                     response.Add("Error-Line" + ++row, message);
+                    rejected++;
                 }
             }
 

@@ -134,6 +134,7 @@ namespace Talrenia.Company.Imports
                         {
                             var ErrMsg = ex.Message;
                             results.Add("Error-Line" + (++RowNumber).ToString(), ErrMsg);
+                            error++;
                         }
                     }
 
@@ -193,7 +194,7 @@ namespace Talrenia.Company.Imports
                         }
                         catch (DbUpdateException ex)
                         {
-                            var ErrMsg = ex.InnerException!.InnerException!.Message;
+                            var ErrMsg = (ex.InnerException?.InnerException ?? ex.InnerException ?? ex).Message;
                             results.Add("Error-Line" + (row.RowNumber + 1).ToString(), ErrMsg);
                             error++;
                             if (add != null)

@@ -137,6 +137,7 @@ namespace Talrenia.Company.Imports
                             // repeat forever, and yields the one-based line number; index 4 is
                             // reported as Error-Line5.
                             result.Add("Error-Line" + (++currentRow), ex.Message);
+                            errors++;
                         }
                     }
 
@@ -264,8 +265,8 @@ namespace Talrenia.Company.Imports
                             }
                         }
 
-                        // Attempted counts every row position below the header, including blank or
-                        // unreadable ones, so Imported plus Rejected can be lower.
+                        // Attempted counts every row position below the header, including blank
+                        // ones, so Imported plus Rejected can be lower.
                         result.Add("Success", "Records Attempted: " + totalRows + "\nRecords Imported: " + inserted + "\nRecords Rejected: " + errors);
                         // With no valid rows this block is skipped, and the result holds only line
                         // errors without a Success entry.
