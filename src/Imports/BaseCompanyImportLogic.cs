@@ -82,7 +82,6 @@ public class BaseCompanyImportLogic<TKey> : ImportBase where TKey : struct, IEqu
                 return response;
             }
 
-            String description = "CompanyImport[" + DateTime.Now.ToString("yyyyMMdd_HH:mm:ss") + ']';
             List<CompanyRow> records = new();
 
 
@@ -239,63 +238,63 @@ public class BaseCompanyImportLogic<TKey> : ImportBase where TKey : struct, IEqu
             List<String> existingCompanies = db.Company.Select(i => i.CompanyNumber).ToList();
             List<String> creditStatusCodes = db.SysCreditStatus.Select(i => i.SysValue).ToList();
 
-            foreach (CompanyRow row_ in records)
+            foreach (CompanyRow companyRow in records)
             {
                 ICompany<TKey> record = null;
                 try
                 {
-                    if (!existingCompanies.Contains(row_.CompanyNumber))
+                    if (!existingCompanies.Contains(companyRow.CompanyNumber))
                     {
                         record = db.Company.New();
 
 
 
-                        record.CompanyNumber = row_.CompanyNumber;
-                        record.CompanyName = row_.CompanyName;
-                        record.IsCustomer = row_.IsCustomer;
-                        record.IsSupplier = row_.IsSupplier;
-                        record.IsOther = row_.IsOther;
-                        record.Address1 = row_.Address1;
-                        record.Address2 = row_.Address2;
-                        record.City = row_.City;
-                        record.State = row_.State;
-                        record.ZipCode = row_.ZipCode;
-                        record.Country = row_.Country;
-                        record.CreditStatusSys = !String.IsNullOrWhiteSpace(row_.CreditStatusSys) && creditStatusCodes.Contains(row_.CreditStatusSys) ? row_.CreditStatusSys : creditStatusCodes.FirstOrDefault();
-                        record.CreditLimit = row_.CreditLimit;
-                        record.TaxExempt = row_.TaxExempt;
-                        record.IndustryCode = !String.IsNullOrWhiteSpace(row_.IndustryCode) ? db.CodeIndustry.Where(c => c.Code == row_.IndustryCode || c.Description == row_.IndustryCode).Select(c => c.Code).FirstOrDefault() : null;
-                        record.PaymentTermID = row_.PaymentTermID;
-                        record.Phone = row_.Phone;
-                        record.Website = row_.Website;
-                        record.FOBCode = !String.IsNullOrWhiteSpace(row_.FOBCode) ? db.CodeFOB.Where(c => c.Code == row_.FOBCode || c.Description == row_.FOBCode).Select(c => c.Code).FirstOrDefault() : null;
-                        record.BuyerCode = !String.IsNullOrWhiteSpace(row_.BuyerCode) ? db.CodeBuyer.Where(c => c.Code == row_.BuyerCode || c.Description == row_.BuyerCode).Select(c => c.Code).FirstOrDefault() : null;
-                        record.ShippingMethodCode = !String.IsNullOrWhiteSpace(row_.ShippingMethodCode) ? db.CodeShippingMethod.Where(c => c.Code == row_.ShippingMethodCode || c.Description == row_.ShippingMethodCode).Select(c => c.Code).FirstOrDefault() : null;
-                        record.SalesRepID = row_.SalesRepID;
-                        record.CustomerGroupCode = !String.IsNullOrWhiteSpace(row_.CustomerGroupCode) ? db.CodeCustomerGroup.Where(c => c.Code == row_.CustomerGroupCode || c.Description == row_.CustomerGroupCode).Select(c => c.Code).FirstOrDefault() : null;
-                        record.Active = row_.Active;
-                        record.GLDistributionHeaderID = row_.GLDistributionHeaderID;
-                        record.TaxID = row_.TaxID;
-                        record.TaxRate = row_.TaxRate;
+                        record.CompanyNumber = companyRow.CompanyNumber;
+                        record.CompanyName = companyRow.CompanyName;
+                        record.IsCustomer = companyRow.IsCustomer;
+                        record.IsSupplier = companyRow.IsSupplier;
+                        record.IsOther = companyRow.IsOther;
+                        record.Address1 = companyRow.Address1;
+                        record.Address2 = companyRow.Address2;
+                        record.City = companyRow.City;
+                        record.State = companyRow.State;
+                        record.ZipCode = companyRow.ZipCode;
+                        record.Country = companyRow.Country;
+                        record.CreditStatusSys = !String.IsNullOrWhiteSpace(companyRow.CreditStatusSys) && creditStatusCodes.Contains(companyRow.CreditStatusSys) ? companyRow.CreditStatusSys : creditStatusCodes.FirstOrDefault();
+                        record.CreditLimit = companyRow.CreditLimit;
+                        record.TaxExempt = companyRow.TaxExempt;
+                        record.IndustryCode = !String.IsNullOrWhiteSpace(companyRow.IndustryCode) ? db.CodeIndustry.Where(c => c.Code == companyRow.IndustryCode || c.Description == companyRow.IndustryCode).Select(c => c.Code).FirstOrDefault() : null;
+                        record.PaymentTermID = companyRow.PaymentTermID;
+                        record.Phone = companyRow.Phone;
+                        record.Website = companyRow.Website;
+                        record.FOBCode = !String.IsNullOrWhiteSpace(companyRow.FOBCode) ? db.CodeFOB.Where(c => c.Code == companyRow.FOBCode || c.Description == companyRow.FOBCode).Select(c => c.Code).FirstOrDefault() : null;
+                        record.BuyerCode = !String.IsNullOrWhiteSpace(companyRow.BuyerCode) ? db.CodeBuyer.Where(c => c.Code == companyRow.BuyerCode || c.Description == companyRow.BuyerCode).Select(c => c.Code).FirstOrDefault() : null;
+                        record.ShippingMethodCode = !String.IsNullOrWhiteSpace(companyRow.ShippingMethodCode) ? db.CodeShippingMethod.Where(c => c.Code == companyRow.ShippingMethodCode || c.Description == companyRow.ShippingMethodCode).Select(c => c.Code).FirstOrDefault() : null;
+                        record.SalesRepID = companyRow.SalesRepID;
+                        record.CustomerGroupCode = !String.IsNullOrWhiteSpace(companyRow.CustomerGroupCode) ? db.CodeCustomerGroup.Where(c => c.Code == companyRow.CustomerGroupCode || c.Description == companyRow.CustomerGroupCode).Select(c => c.Code).FirstOrDefault() : null;
+                        record.Active = companyRow.Active;
+                        record.GLDistributionHeaderID = companyRow.GLDistributionHeaderID;
+                        record.TaxID = companyRow.TaxID;
+                        record.TaxRate = companyRow.TaxRate;
 
                         db.Company.Add(record);
                         db.SaveChanges();
 
-                        existingCompanies.Add(row_.CompanyNumber);
+                        existingCompanies.Add(companyRow.CompanyNumber);
                         inserted++;
 
                         db.Entry(record).State = EntityState.Detached;
                     }
                     else
                     {
-                        response.Add("Error-Line" + (row_.RowNumber + 1), "Company with this number already exists");
+                        response.Add("Error-Line" + (companyRow.RowNumber + 1), "Company with this number already exists");
                         rejected++;
                     }
                 }
                 catch (DbUpdateException dbex)
                 {
                     String message = dbex.InnerException?.InnerException?.Message ?? dbex.Message;
-                    response.Add("Error-Line" + (row_.RowNumber + 1), message);
+                    response.Add("Error-Line" + (companyRow.RowNumber + 1), message);
                     rejected++;
 
                     if (record != null)
@@ -306,7 +305,7 @@ public class BaseCompanyImportLogic<TKey> : ImportBase where TKey : struct, IEqu
                 catch (Exception ex)
                 {
                     String message = ex.Message;
-                    response.Add("Error-Line" + (row_.RowNumber + 1), message);
+                    response.Add("Error-Line" + (companyRow.RowNumber + 1), message);
                     rejected++;
 
                     if (record != null)
