@@ -179,24 +179,24 @@ namespace Talrenia.Company.Imports
                         // Cast to the nullable key so Contains compares directly against each
                         // row's nullable CompanyID.
                         var companyIds = db.Company.Select(c => (TKey?)c.IDCompany).ToList();
-                        foreach (var i in newRows)
+                        foreach (var contactRow in newRows)
                         {
                             IContact<TKey> dbnew = null;
                             try
                             {
-                                if (companyIds.Contains(i.CompanyID) && !currentContacts.Contains(i.LastName + "," + i.FirstName + "-" + i.CompanyID))
+                                if (companyIds.Contains(contactRow.CompanyID) && !currentContacts.Contains(contactRow.LastName + "," + contactRow.FirstName + "-" + contactRow.CompanyID))
                                 {
                                     dbnew = db.Contact.New();
-                                    dbnew.CompanyID = i.CompanyID;
-                                    dbnew.FirstName = i.FirstName;
-                                    dbnew.LastName = i.LastName;
-                                    dbnew.Active = i.Active;
-                                    dbnew.EmailAddress = i.EmailAddress;
-                                    dbnew.MobilePhone = i.MobilePhone;
-                                    dbnew.OfficePhone = i.OfficePhone;
+                                    dbnew.CompanyID = contactRow.CompanyID;
+                                    dbnew.FirstName = contactRow.FirstName;
+                                    dbnew.LastName = contactRow.LastName;
+                                    dbnew.Active = contactRow.Active;
+                                    dbnew.EmailAddress = contactRow.EmailAddress;
+                                    dbnew.MobilePhone = contactRow.MobilePhone;
+                                    dbnew.OfficePhone = contactRow.OfficePhone;
                                     // Resolves the sheet text to the stored Code whether the sheet
                                     // gave the title's code or its description.
-                                    dbnew.TitleCode = !string.IsNullOrWhiteSpace(i.TitleCode) ? db.CodeTitle.Where(a => a.Code == i.TitleCode || a.Description == i.TitleCode).FirstOrDefault().Code : null;
+                                    dbnew.TitleCode = !string.IsNullOrWhiteSpace(contactRow.TitleCode) ? db.CodeTitle.Where(a => a.Code == contactRow.TitleCode || a.Description == contactRow.TitleCode).FirstOrDefault().Code : null;
 
                                     db.Contact.Add(dbnew);
                                     // Saving per contact lets a database rejection be pinned to
@@ -205,7 +205,7 @@ namespace Talrenia.Company.Imports
 
                                     // Recording the new key makes a later row in the same file
                                     // with the same name and company fail as a duplicate.
-                                    currentContacts.Add(i.LastName + "," + i.FirstName + "-" + i.CompanyID);
+                                    currentContacts.Add(contactRow.LastName + "," + contactRow.FirstName + "-" + contactRow.CompanyID);
 
                                     inserted++;
                                     //Reset the DB context model, in order to not reload the whole database.
@@ -215,18 +215,18 @@ namespace Talrenia.Company.Imports
                                 {
                                     var error = "";
 
-                                    if (!companyIds.Contains(i.CompanyID))
+                                    if (!companyIds.Contains(contactRow.CompanyID))
                                     {
                                         error += "Company ID is not valid. ";
                                     }
-                                    if (currentContacts.Contains(i.LastName + "," + i.FirstName + "-" + i.CompanyID))
+                                    if (currentContacts.Contains(contactRow.LastName + "," + contactRow.FirstName + "-" + contactRow.CompanyID))
                                     {
                                         error += "Contact already exists.";
                                     }
 
                                     // A row can fail both checks, so both messages may be joined
                                     // in one entry.
-                                    result.Add("Error-Line" + (i.RowNumber + 1), error);
+                                    result.Add("Error-Line" + (contactRow.RowNumber + 1), error);
                                     errors++;
                                 }
                             }
@@ -237,7 +237,7 @@ namespace Talrenia.Company.Imports
                                 // none is nested.
                                 var error = (ex.InnerException?.InnerException ?? ex.InnerException ?? ex).Message;
 
-                                result.Add("Error-Line" + (i.RowNumber + 1), error);
+                                result.Add("Error-Line" + (contactRow.RowNumber + 1), error);
                                 errors++;
 
                                 if (dbnew != null)
@@ -253,7 +253,7 @@ namespace Talrenia.Company.Imports
                             {
                                 var error = ex.Message;
 
-                                result.Add("Error-Line" + (i.RowNumber + 1), error);
+                                result.Add("Error-Line" + (contactRow.RowNumber + 1), error);
                                 errors++;
 
                                 if (dbnew != null)
